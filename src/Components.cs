@@ -1,4 +1,3 @@
-using DevExpress.XtraLayout;
 using Brarovo.Framework.Common;
 using System;
 using System.Collections.Generic;
