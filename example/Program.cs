@@ -71,7 +71,7 @@ namespace Example
             this.plugin = plugin;
             this.settingsFile = settingsFile;
             Text = plugin.DisplayName;
-            ClientSize = new Size(820, 420);
+            ClientSize = new Size(960, 420);
             panel = (Control)Activator.CreateInstance(plugin.GetControlPanelType());
             panel.Dock = DockStyle.Left;
             Controls.Add(grid);

@@ -97,7 +97,7 @@ namespace Brarovo.Integration.CSV
             public SchedulerControl()
             {
                 ColumnCount = 2;
-                AutoSize = true;
+                Size = new System.Drawing.Size(230, 215);
                 Controls.Add(DaysOfWeek);
                 SetColumnSpan(DaysOfWeek, 2);
                 Controls.AddRange(new Control[]
