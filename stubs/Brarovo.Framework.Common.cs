@@ -105,7 +105,6 @@ namespace Brarovo.Framework.Data
             {
                 new ServerInstance { CurrentNode = new ServerNode { Chain = (Boolean)node.Attribute("chain"), RmsDepartment = departments[(Guid)node.Attribute("department")] } }
             };
-            entities[typeof(DepartmentEntity)] = departments.Values.ToList();
             entities[typeof(Store)] = stores;
             entities[typeof(CashSession)] = root.Elements("session").Select(e => new CashSession
             {

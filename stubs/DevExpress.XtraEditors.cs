@@ -28,11 +28,11 @@ namespace DevExpress.XtraEditors
     /// <summary>
     /// Holds the editor's layout while the designer sets it up.
     /// </summary>
-    public class RepositoryItem : ISupportInitialize
+    public class EditorProperties : ISupportInitialize
     {
         protected readonly Control Owner;
 
-        public RepositoryItem(Control owner)
+        public EditorProperties(Control owner)
         {
             Owner = owner;
         }
@@ -48,9 +48,9 @@ namespace DevExpress.XtraEditors
         }
     }
 
-    public class RepositoryItemCheckEdit : RepositoryItem
+    public class CheckEditProperties : EditorProperties
     {
-        public RepositoryItemCheckEdit(Control owner) : base(owner)
+        public CheckEditProperties(Control owner) : base(owner)
         {
         }
 
@@ -65,10 +65,10 @@ namespace DevExpress.XtraEditors
     {
         public CheckEdit()
         {
-            Properties = new RepositoryItemCheckEdit(this);
+            Properties = new CheckEditProperties(this);
         }
 
-        public RepositoryItemCheckEdit Properties { get; private set; }
+        public CheckEditProperties Properties { get; private set; }
     }
 
     public class MarqueeProgressBarControl : ProgressBar
@@ -76,10 +76,10 @@ namespace DevExpress.XtraEditors
         public MarqueeProgressBarControl()
         {
             Style = ProgressBarStyle.Marquee;
-            Properties = new RepositoryItem(this);
+            Properties = new EditorProperties(this);
         }
 
-        public RepositoryItem Properties { get; private set; }
+        public EditorProperties Properties { get; private set; }
 
         public Object EditValue
         {

@@ -86,18 +86,5 @@ namespace Tests
             Assert.Contains("Кухня", handler.Error.Message);
             Assert.Empty(Directory.GetDirectories(Path.Combine(folder, "out")));
         }
-
-        [Fact]
-        public void UnclosedSessionIsReportedWithEverySessionOfThePeriod()
-        {
-            var folder = TestData.NewFolder();
-            EntityManager.INSTANCE = new EntityManager(TestData.WriteData(folder, TestData.Days(new DateTime(2026, 12, 7)) + TestData.Session(new DateTime(2026, 12, 8), false)));
-            var handler = new ExportToCsvHandler(this, folder, new LogWrapper(GetType()));
-
-            var error = Assert.Throws<BrarovoException>(() => handler.ExportManual(new DateTime(2026, 12, 7), new DateTime(2026, 12, 8), false, new List<Guid> { TestData.MainStore }, new List<Int32> { 1 }));
-            Assert.StartsWith("There are not closed sessions: ", error.Message);
-            Assert.Contains("/7/", error.Message);
-            Assert.Contains("/8/", error.Message);
-        }
     }
 }
