@@ -98,8 +98,8 @@ namespace Brarovo.Integration.CSV
         /// </summary>
         private void Start()
         {
-            // manualDto is passed to the plugin as the same object, so the plugin sees these
-            // values and resets IsManual itself when the run ends.
+            // The plugin takes these values for the next run and drops them when it ends. IsManual
+            // is reset here, once the run's end has been shown.
             manualDto.IsManual = true;
             manualDto.DateFrom = DateFrom;
             manualDto.DateTo = DateTo;

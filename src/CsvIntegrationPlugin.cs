@@ -136,13 +136,11 @@ namespace Brarovo.Integration.CSV
             }
             finally
             {
-                // Always clears cancellation and the manual flag, so the next run, scheduled or
-                // manual, starts uncancelled and defaults to the scheduled path.
+                // Always clears cancellation and drops the manual request, so the next run,
+                // scheduled or manual, starts uncancelled and defaults to the scheduled path. The
+                // panel's own object keeps IsManual for its success message.
                 CancellationPending = false;
-                if (manualDto != null)
-                {
-                    manualDto.IsManual = false;
-                }
+                manualDto = null;
             }
             logWrapper.Log.InfoFormat(ExportingDataStr + FinishedStr + DotStr);
         }

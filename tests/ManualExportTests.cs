@@ -58,6 +58,19 @@ namespace Tests
         }
 
         [Fact]
+        public void PanelBesideThePluginKeepsItsManualFlagForTheSuccessMessage()
+        {
+            // Here the plugin gets the panel's own object, not a copy.
+            var local = new Host(TestData.NewFolder(), "ExDocumentTypes='1' Stores='" + TestData.MainStore + "'", TestData.Days(Day), true).Plugin;
+            var dto = new ManualSettingsDto { IsManual = true, DateFrom = Day, DateTo = Day };
+            local.InitUiSettings(dto);
+            local.ForcedRunProcess();
+
+            // The panel's condition for "Операция выполнена успешно".
+            Assert.True(dto.IsManual && !local.IsLastImportCorrupted());
+        }
+
+        [Fact]
         public void UnclosedSessionRefusesTheExportUnlessIgnored()
         {
             var folder = Path.Combine(output, "09.12.26 - 10.12.26");

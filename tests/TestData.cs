@@ -68,16 +68,16 @@ namespace Tests
     }
 
     /// <summary>
-    /// Starts the plugin as the example does, in an AppDomain of its own, and waits for the first
-    /// run of its timer.
+    /// Starts the plugin as the example does, in an AppDomain of its own (or, for a host that keeps
+    /// it beside its panel, in this one), and waits for the first run of its timer.
     /// </summary>
     public class Host : MarshalByRefObject
     {
         private readonly ManualResetEvent stopped = new ManualResetEvent(false);
 
-        public Host(String folder, String settingsAttributes, String data)
+        public Host(String folder, String settingsAttributes, String data, Boolean inThisDomain = false)
         {
-            Plugin = Program.CreatePlugin();
+            Plugin = inThisDomain ? new CsvIntegrationPlugin() : Program.CreatePlugin();
             Plugin.ProcessStopped += ProcessStopped;
             Plugin.Start(1, TestData.WriteSettings(folder, settingsAttributes), TestData.WriteData(folder, data));
             Assert.True(stopped.WaitOne(TimeSpan.FromSeconds(30)));
