@@ -50,7 +50,7 @@ namespace Brarovo.Integration.CSV
                     var stores = EntityManager.INSTANCE.GetAll<Store>().Where(s => storeIds.Contains(s.Id)).ToList();
                     ExportImpl(from, to, stores, docTypes);
                 }
-                else if (sessions.Any())
+                else
                 {
                     // The message lists every session in the period, closed or not, as open
                     // date/number/session id.
@@ -69,24 +69,23 @@ namespace Brarovo.Integration.CSV
 
             // Each entry is one scheduled run time that falls between from and to and has not yet
             // been exported.
-            var schedulers = GetSchedulers(from, to, settings.Scheduler);
+            var runTimes = GetRunTimes(from, to, settings.Scheduler);
 
-            if (!schedulers.Any())
+            if (!runTimes.Any())
             {
                 // With no run due, the returned value is the end of the checked range.
                 return to;
             }
 
-            var newLast = (DateTime?)from;
-            while (schedulers.Any())
+            DateTime? newLast = from;
+            while (runTimes.Any())
             {
-                var nextTime = schedulers.Min();
+                var nextTime = runTimes.Min();
                 // Each run covers Days days ending Offset days before the run's own day. Example:
                 // a run on the 10th with Days 3 and Offset 1 gives the 6th to the 8th.
                 var dateFrom = nextTime.TruncateTime().AddDays(-settings.Scheduler.Days).AddDays(-settings.Scheduler.Offset);
                 var dateTo = dateFrom.AddDays(settings.Scheduler.Days - 1);
 
-                var hasError = false;
                 try
                 {
                     // Set before the export, so after a failure the returned value is the time of
@@ -96,17 +95,12 @@ namespace Brarovo.Integration.CSV
                         settings.SelectedStoresIds, settings.SelectedExDocumentTypeIds);
                     // Only a successful run is removed. A failed one stays in the list, and the
                     // loop then stops.
-                    schedulers.Remove(nextTime);
+                    runTimes.Remove(nextTime);
                 }
                 catch (Exception ex)
                 {
                     logWrapper.Log.Error(ex.Message, ex);
                     Error = ex;
-                    hasError = true;
-                }
-
-                if (hasError)
-                {
                     break;
                 }
             }
@@ -119,19 +113,19 @@ namespace Brarovo.Integration.CSV
         /// none is set. A candidate is kept only if its weekday is selected and it lies in [from,
         /// to).
         /// </summary>
-        private List<DateTime> GetSchedulers(DateTime from, DateTime to, SchedulerInfo schedulerInfo)
+        private List<DateTime> GetRunTimes(DateTime from, DateTime to, SchedulerInfo schedulerInfo)
         {
             var result = new List<DateTime>();
 
             var selectedDays = schedulerInfo.SelectedDays.Select(d => d.Id).ToList();
             for (var date = from.TruncateTime(); date < to; date = date.AddDays(1))
             {
-                var timeSpan = schedulerInfo.Time ?? new TimeSpan(0);
-                var schedulersDate = new DateTime(date.Year, date.Month, date.Day, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
-                var dayInfo = DayInfo.GetDayInfo((int)schedulersDate.DayOfWeek);
-                if (selectedDays.Contains(dayInfo.Id) && schedulersDate < to && schedulersDate >= from)
+                var timeSpan = schedulerInfo.Time ?? TimeSpan.Zero;
+                var runTime = new DateTime(date.Year, date.Month, date.Day, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
+                var dayInfo = DayInfo.GetDayInfo((int)runTime.DayOfWeek);
+                if (selectedDays.Contains(dayInfo.Id) && runTime < to && runTime >= from)
                 {
-                    result.Add(schedulersDate);
+                    result.Add(runTime);
                 }
             }
 
@@ -146,10 +140,8 @@ namespace Brarovo.Integration.CSV
         {
             // Widens the end to the last second of the to day. Example: to on the 9th gives the
             // 9th at 23:59:59, so the whole final day is included.
-            var lastDate = to.TruncateTime();
-            lastDate = lastDate.AddDays(1);
-            var lastDateTime = lastDate.AddSeconds(-1);
-            LogImportedDates(from, lastDateTime);
+            var lastDateTime = to.TruncateTime().AddDays(1).AddSeconds(-1);
+            LogExportedDates(from, lastDateTime);
             var dateInterval = new DateInterval(from, lastDateTime);
             var loader = new Csv1CLoader(false, dateInterval, docTypes, stores);
 
@@ -157,7 +149,7 @@ namespace Brarovo.Integration.CSV
             // is refused with the list of stores lacking one.
             if (loader.StoresWithEmptyCodes.Any())
             {
-                throw new System.RankException(string.Format("Для складов - \"{0}\", в настройках BackOffice необходимо задать код.", loader.StoresWithEmptyCodes.AsString()));
+                throw new BrarovoException(string.Format("Для складов - \"{0}\", в настройках BackOffice необходимо задать код.", loader.StoresWithEmptyCodes.AsString()));
             }
 
             var documents = loader.GetDocuments(true, workerState);
@@ -199,7 +191,7 @@ namespace Brarovo.Integration.CSV
             }
         }
 
-        private void LogImportedDates(DateTime from, DateTime to)
+        private void LogExportedDates(DateTime from, DateTime to)
         {
             logWrapper.Log.InfoFormat("Dates of importing: {0} - {1}.", from.ToString(DateFormat), to.ToString(DateFormat));
         }

@@ -82,7 +82,7 @@ namespace Tests
             var handler = Handler(folder);
 
             Assert.Equal(new DateTime(2026, 12, 7, 9, 30, 0), handler.Export(new DateTime(2026, 12, 7), new DateTime(2026, 12, 14), Settings(TestData.Kitchen.ToString(), 1, 3)));
-            Assert.IsType<RankException>(handler.Error);
+            Assert.IsType<BrarovoException>(handler.Error);
             Assert.Contains("Кухня", handler.Error.Message);
             Assert.Empty(Directory.GetDirectories(Path.Combine(folder, "out")));
         }
