@@ -8,12 +8,12 @@ namespace Brarovo.Integration.CSV
     using Brarovo.UI.Common;
     using Brarovo.UI.Common.Helpers;
 
+    /// <summary>
+    /// Panel for manual export. It shows a progress bar and a cancel button while the plugin is
+    /// running an export.
+    /// </summary>
     public partial class CsvIntegrationControl : DevExpress.XtraEditors.XtraUserControl, IPluginControl
     {
-        /// <summary>
-        /// Panel for manual export. It shows a progress bar and a cancel button while the plugin is
-        /// running an export.
-        /// </summary>
         private const string ExportInfo = "Выгрузка csv данных.";
         private const string SuccessOperationInfo = "Операция выполнена успешно";
 
@@ -59,7 +59,6 @@ namespace Brarovo.Integration.CSV
             // Set before InitializeComponent so the date editors created there do not follow cafe
             // setup changes.
             BrarovoDateEdit.SubscribeOnCafeSetupChanged = false;
-            plugin = null;
             InitializeComponent();
             periodControl.SetPeriod(DatePeriod.CurrentDay);
         }
@@ -131,7 +130,7 @@ namespace Brarovo.Integration.CSV
             {
                 // The success message appears only for a manual run that finished without a
                 // recorded error. Scheduled runs end silently.
-                if (manualDto.IsManual && !plugin.IsLastImportCorrupted())
+                if (manualDto.IsManual && !plugin.IsLastExportCorrupted())
                 {
                     GuiUtil.ShowInfoMessage(this, SuccessOperationInfo);
                 }

@@ -35,7 +35,7 @@ namespace Brarovo.Integration.CSV
         /// Reset at the start of each run and set by HandleError, so it reflects only the most
         /// recent run.
         /// </summary>
-        private bool isLastImportCorrupted;
+        private bool isLastExportCorrupted;
         private CsvIntegrationSettings settings = new CsvIntegrationSettings();
 
         public bool CancellationPending { get; set; }
@@ -54,9 +54,9 @@ namespace Brarovo.Integration.CSV
         /// <summary>
         /// Получить статус крайней выгрузки.
         /// </summary>
-        public bool IsLastImportCorrupted()
+        public bool IsLastExportCorrupted()
         {
-            return isLastImportCorrupted;
+            return isLastExportCorrupted;
         }
 
         protected override void OnStart()
@@ -91,7 +91,7 @@ namespace Brarovo.Integration.CSV
                     isManual = manualDto.IsManual;
                 }
 
-                isLastImportCorrupted = false;
+                isLastExportCorrupted = false;
                 if (isManual)
                 {
                     exportHandler.ExportManual(manualDto.DateFrom, manualDto.DateTo, manualDto.IgnoreNotClosedSessions,
@@ -99,24 +99,24 @@ namespace Brarovo.Integration.CSV
                 }
                 else
                 {
-                    var dbSchedulerIsChanged = false;
+                    var startDateIsNew = false;
                     if (settings.StartDate == null)
                     {
                         // The first scheduled run starts from today. The flag forces this start
                         // date to be saved even if no export time has passed yet.
                         settings.StartDate = DateTime.Today;
-                        dbSchedulerIsChanged = true;
+                        startDateIsNew = true;
                     }
 
-                    DateTime? newlast = exportHandler.Export(settings.StartDate.Value, DateTime.Now, settings);
-                    logWrapper.Log.InfoFormat("Current date: {0}, new date: {1}", settings.StartDate.Value, newlast.HasValue ? string.Format("{0:d}", newlast.Value) : "is not set.");
+                    DateTime? newStartDate = exportHandler.Export(settings.StartDate.Value, DateTime.Now, settings);
+                    logWrapper.Log.InfoFormat("Current date: {0}, new date: {1}", settings.StartDate.Value, newStartDate.HasValue ? string.Format("{0:d}", newStartDate.Value) : "is not set.");
 
                     // The start date is saved only when it moves forward, or when it was just
                     // initialised. This way the next run resumes after the last attempted run
                     // time.
-                    if (newlast.HasValue && ((newlast.Value > settings.StartDate) || dbSchedulerIsChanged))
+                    if (newStartDate.HasValue && ((newStartDate.Value > settings.StartDate) || startDateIsNew))
                     {
-                        settings.StartDate = newlast;
+                        settings.StartDate = newStartDate;
                         SavePluginSettings(settings.GetSettingsAsString());
                         RefreshSettings();
                         logWrapper.Log.InfoFormat("New date is set {0}", settings.StartDate.Value);
@@ -174,7 +174,7 @@ namespace Brarovo.Integration.CSV
         {
             // Marks the run as failed so the panel suppresses its success message. The error is
             // also logged, raised as an event and sent as a client notification.
-            isLastImportCorrupted = true;
+            isLastExportCorrupted = true;
             logWrapper.Log.ErrorFormat(ExportingDataStr + ErrorStr + ex.Message);
             RaiseOnErrorEvent(ex);
             IntegrationNotificationHelper.SendClientNotification(settings, ProblemSeverity.ERROR, true, EmailSubject, typeof(CsvIntegrationPlugin).Name, ex);

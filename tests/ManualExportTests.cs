@@ -33,7 +33,7 @@ namespace Tests
         {
             plugin.InitUiSettings(new ManualSettingsDto { IsManual = true, DateFrom = Day.AddDays(firstDay), DateTo = Day.AddDays(lastDay), IgnoreNotClosedSessions = ignoreNotClosedSessions });
             plugin.ForcedRunProcess();
-            return !plugin.IsLastImportCorrupted();
+            return !plugin.IsLastExportCorrupted();
         }
 
         private static String[] Read(String file)
@@ -67,7 +67,7 @@ namespace Tests
             local.ForcedRunProcess();
 
             // The panel's condition for "Операция выполнена успешно".
-            Assert.True(dto.IsManual && !local.IsLastImportCorrupted());
+            Assert.True(dto.IsManual && !local.IsLastExportCorrupted());
         }
 
         [Fact]
