@@ -49,7 +49,6 @@ namespace Brarovo.Integration.CSV
         /// </summary>
         static DayInfo()
         {
-            Days = new List<DayInfo>();
             var culture = new CultureInfo("Ru-ru");
             Days = new List<DayInfo>();
             SetDay(culture, 1);

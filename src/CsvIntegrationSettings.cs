@@ -113,8 +113,8 @@ namespace Brarovo.Integration.CSV
                     if (instance.CurrentNode.Chain)
                     {
                         var dep = new StoreInfoNode(parent.Name, parent.Id, parent.Parent?.Id ?? Guid.Empty, false);
-                            var firstOrDefault = Stores.FirstOrDefault(si => si.Id.Equals(dep.Id));
-                        if (firstOrDefault == null) Stores.Add(dep);
+                        var existing = Stores.FirstOrDefault(si => si.Id.Equals(dep.Id));
+                        if (existing == null) Stores.Add(dep);
                     }
 
                     parent = parent.Parent;
@@ -163,8 +163,8 @@ namespace Brarovo.Integration.CSV
             {                
                 Time = time?.TimeOfDay,
                 SelectedDays = GetSelectedIds<Int32>(csvSettings, SchedulerInfoAttr).Select(DayInfo.GetDayInfo).ToList(),
-                Days = Convert.ToInt32(csvSettings.GetAttrValue(SchedulerDaysAttr, 0)),
-                Offset = Convert.ToInt32(csvSettings.GetAttrValue(SchedulerOffsetAttr, 0))
+                Days = csvSettings.GetAttrValue(SchedulerDaysAttr, 0),
+                Offset = csvSettings.GetAttrValue(SchedulerOffsetAttr, 0)
             };
         }
 
@@ -221,15 +221,15 @@ namespace Brarovo.Integration.CSV
         private List<T> GetSelectedIds<T>(XmlNode node, string attr)
         {
             // Empty pieces are skipped, so an empty attribute or a trailing ';' gives no ids.
-            var result = node.GetAttrValue(attr, "").Split(ComplexDataSplitter).ToList();
+            var stringIds = node.GetAttrValue(attr, "").Split(ComplexDataSplitter).ToList();
 
             var selectedIds = new List<T>();
-            foreach (var stringId in result.Where(s => !String.IsNullOrEmpty(s)))
+            foreach (var stringId in stringIds.Where(s => !String.IsNullOrEmpty(s)))
             {
                 try
                 {
-                    var id = TypeDescriptor.GetConverter(typeof(T));
-                    selectedIds.Add((T)id.ConvertFromString(stringId));
+                    var converter = TypeDescriptor.GetConverter(typeof(T));
+                    selectedIds.Add((T)converter.ConvertFromString(stringId));
                 }
                 catch (Exception)
                 {
